@@ -77,15 +77,8 @@ namespace ValraLor
         {
             var path = File.ReadAllText("path.txt");
             var files = Directory.GetFiles(path);
-
-            foreach (var file in files)
-            {
-                var originalFileName = new FileInfo(file).Name;
-                var originalExtension = originalFileName.ToLower();
-
-                File.Delete(file);
-                Console.WriteLine(@"Deleted: " + file);
-            }
+            // The new files are fetched into a staging folder first, so a failed update leaves the install as it was.
+            var staged = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName + "\\";
 
             var url = "http://updates.example/builds/latest/";
             var webrequest = (HttpWebRequest)WebRequest.Create(url);
@@ -108,7 +101,7 @@ namespace ValraLor
                             using (var client = new WebClient())
                             {
                                 client.DownloadFile("http://updates.example/builds/latest/" + match.Groups["name"],
-                                                    path + match.Groups["name"]);
+                                                    staged + match.Groups["name"]);
                                 Console.WriteLine(@"Downloaded: " + match.Groups["name"]);
                             }
                         }
@@ -116,6 +109,19 @@ namespace ValraLor
                 }
             }
 
+            foreach (var file in files)
+            {
+                var originalFileName = new FileInfo(file).Name;
+                var originalExtension = originalFileName.ToLower();
+
+                File.Delete(file);
+                Console.WriteLine(@"Deleted: " + file);
+            }
+            foreach (var file in Directory.GetFiles(staged))
+            {
+                File.Move(file, path + Path.GetFileName(file));
+            }
+            Directory.Delete(staged);
 
             var files2 = Directory.GetFiles(path + "lib\\");
 
@@ -139,7 +145,7 @@ namespace ValraLor
                         {
                             foreach (var t2 in files2)
                             {
-                                int curInd = t2.IndexOf("lib");
+                                int curInd = t2.LastIndexOf("lib\\");
                                 var t2New = t2.Substring(curInd) ;
                                 var substring =t2New.Substring(4, t2New.Length - 4);
 
