@@ -53,18 +53,16 @@ namespace ValraLor
         {
             InitializeComponent();
 
-            var fileName = "lib\\light.txt";
-            var selectedLine = File.ReadLines(fileName).Skip(0).Take(1);
-            var test = selectedLine.First();
+            var light = File.ReadLines("lib\\light.txt").First();
 
-            if (test == "0")
+            if (light == "0")
             {
                 var theme = ThemeManager.DetectAppStyle(Application.Current);
                 ThemeManager.ChangeAppStyle(Application.Current,
                                             ThemeManager.GetAccent("Blue"),
                                             ThemeManager.GetAppTheme("BaseDark"));
             }
-            if (test == "1")
+            if (light == "1")
             {
                 var theme = ThemeManager.DetectAppStyle(Application.Current);
                 ThemeManager.ChangeAppStyle(Application.Current,
@@ -111,9 +109,6 @@ namespace ValraLor
 
             foreach (var file in files)
             {
-                var originalFileName = new FileInfo(file).Name;
-                var originalExtension = originalFileName.ToLower();
-
                 File.Delete(file);
                 Console.WriteLine(@"Deleted: " + file);
             }
