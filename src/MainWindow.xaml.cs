@@ -118,7 +118,7 @@ namespace ValraLor
             }
             Directory.Delete(staged);
 
-            var files2 = Directory.GetFiles(path + "lib\\");
+            var libFiles = Directory.GetFiles(path + "lib\\");
 
             url = "http://updates.example/builds/latest/lib/";
             webrequest = (HttpWebRequest)WebRequest.Create(url);
@@ -133,23 +133,23 @@ namespace ValraLor
                 {
                     foreach (Match match in matches)
                     {
-                        bool okey = true;
+                        bool download = true;
                         if (match.Success && match.Groups["name"].ToString() != "Description" &&
                             match.Groups["name"].ToString() != "Parent Directory" &&
                             IsPlainFileName(match.Groups["name"].ToString()))
                         {
-                            foreach (var t2 in files2)
+                            foreach (var libFile in libFiles)
                             {
-                                int curInd = t2.LastIndexOf("lib\\");
-                                var t2New = t2.Substring(curInd) ;
-                                var substring =t2New.Substring(4, t2New.Length - 4);
+                                int libIndex = libFile.LastIndexOf("lib\\");
+                                var fromLib = libFile.Substring(libIndex);
+                                var libFileName = fromLib.Substring(4, fromLib.Length - 4);
 
-                                if (match.Groups["name"].ToString() == substring || match.Groups["name"].ToString()=="ValraLor/")
+                                if (match.Groups["name"].ToString() == libFileName || match.Groups["name"].ToString()=="ValraLor/")
                                 {
-                                    okey = false;
+                                    download = false;
                                 }
                             }
-                            if (okey)
+                            if (download)
                             {
                                 using (var client = new WebClient())
                                 {
